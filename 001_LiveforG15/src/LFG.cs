@@ -34,7 +34,7 @@ namespace Live_for_G15
             myController.appendInitMessage("Live for G15 loaded\n");
             myController.appendInitMessage("press button 3 to start insim\n");
             myController.appendInitMessage("press button 4 to exit\n");
-            myController.Priority = LcdPriority.Background;
+            myController.Priority = LcdPriority.ASYNC_Background;
             
 
             while (true)
@@ -171,12 +171,12 @@ namespace Live_for_G15
 
                 if (bean.Mode is NoRace)
                 {
-                    this.handler.StopOutGauge();
+                    handler.StopOutGauge();
                 }
                 else
                 {
                     // Telemetry gauge output is only wanted outside the no-race state.
-                    this.handler.StartOutGauge(5);
+                    handler.StartOutGauge(5);
                 }
             }
             else if (!bean.IsInSimConnected && bean.LastMode != null)

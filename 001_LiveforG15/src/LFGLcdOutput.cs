@@ -124,7 +124,7 @@ namespace Live_for_G15
             AddScreen(screenLogo, SCREEN_LOGO);
             AddScreen(screenTimes, SCREEN_TIMES);
             AddScreen(screenLapTimes, SCREEN_LAPTIMES);
-            Priority = LcdPriority.Normal;
+            Priority = LcdPriority.ASYNC_Normal;
             // The logo is shown first, which matches the first entry of the NoRace list.
             ActiveScreen = this[SCREEN_LOGO];
             LinkedList<LcdManager> list; LinkedListNode<LcdManager> node;
@@ -141,12 +141,13 @@ namespace Live_for_G15
             list = new LinkedList<LcdManager>();
             list.AddFirst(node = new LinkedListNode<LcdManager>(screenMain));
             list.AddAfter(node, node = new LinkedListNode<LcdManager>(screenGauge));
+            list.AddAfter(node, node = new LinkedListNode<LcdManager>(screenLapTimes));
             hashScreenLists.Add(typeof(Race), list);
 
-		    // Quali and Practice hold only the gauge screen, so the view button always stays on it
-		    // in those modes, and the times screens are never reached through these lists.
+		    // Practice holds only the gauge screen, so the view button always stays on it there.
 		    list = new LinkedList<LcdManager>(); 
             list.AddFirst(node = new LinkedListNode<LcdManager>(screenGauge));
+            list.AddAfter(node, node = new LinkedListNode<LcdManager>(screenTimes));
             hashScreenLists.Add(typeof(Quali), list);
 
             list = new LinkedList<LcdManager>(); 
@@ -164,8 +165,8 @@ namespace Live_for_G15
             // the button events are wired before the device can send them.
             Initialise();
 
-            // The init and logo screens are set up here without the bean; the main and gauge
-            // screens need it and are set up later in initializeAllScreens.
+            // The init and logo screens are set up here without the bean; the other screens need it
+            // and are set up later in initializeAllScreens.
             screenInit.initialize();
             screenLogo.initialize();
         }//LFGLcdOutput
@@ -188,7 +189,7 @@ namespace Live_for_G15
         {
             try
             {
-                if (buttons == LcdButton.Button1)
+                if (buttons == LcdButton.One)
                 {
                     // The list is looked up by the runtime type of the mode, so a mode type with
                     // no entry in hashScreenLists yields null here and the next line throws, which
@@ -216,13 +217,13 @@ namespace Live_for_G15
                     }
                     ActiveScreen = node.Value;
                 }
-                if (buttons == LcdButton.Button3)
+                if (buttons == LcdButton.Three)
                 {
                     // Setting this only raises a request flag on the bean; the connect or
                     // disconnect itself is carried out elsewhere.
                     bean.RequestConnectDisconnect = true;
                 }
-                if (buttons == LcdButton.Button4)
+                if (buttons == LcdButton.Four)
                 {
                     // The disconnect request and the switch to NoRace happen only while the sim is
                     // connected. Otherwise the program just goes on to show the goodbye message
@@ -233,6 +234,7 @@ namespace Live_for_G15
                         bean.Mode = new NoRace();
                     }
                     writeInitMessage("shutting down\nbye bye");
+                    ActiveScreen = ScreenInit;
                     // The message is drawn at once because the process exits a few lines later and
                     // no other redraw would happen.
                     updateAndDraw();
@@ -300,7 +302,7 @@ namespace Live_for_G15
         }//refreshActiveScreen
 
         /// <summary>
-        /// initializes the main and gauge screens, reporting progress on the
+        /// initializes the main, gauge, quali times and lap times screens, reporting progress on the
         /// init screen, and then waits briefly.
         /// </summary>
         /// <param name="bean"></param>
@@ -311,6 +313,10 @@ namespace Live_for_G15
 
             appendInitMessage("drawing gauge screen\n");
             screenGauge.initialize(bean);
+
+            appendInitMessage("drawing times screens\n");
+            screenTimes.initialize(bean);
+            screenLapTimes.initialize(bean);
 
             // The short pause keeps the progress messages on the display before the caller moves
             // on.

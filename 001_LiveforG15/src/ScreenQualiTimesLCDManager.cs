@@ -17,6 +17,7 @@ namespace Live_for_G15 {
         /// two-character label per row.
         /// </summary>
         private String[] column = { "    ", "XX", "XX", "XX", "XX" };
+        private LcdText[] positions = new LcdText[5];
         public void initialize(LFGBean bean) {
             this.Clear();
             LcdText tmpText = new LcdText();
@@ -52,8 +53,7 @@ namespace Live_for_G15 {
             tmpText.Inverted = true;
             this.Add(tmpText);
 
-            // Draws the position column once from the current labels; refresh updates the column
-            // array afterwards but never these texts.
+            // Draws the position column from the current labels; refresh shows the new ones.
             for (int i=0; i<5; i++) {
                 tmpText = new LcdText();
                 tmpText.Initialise();
@@ -67,6 +67,7 @@ namespace Live_for_G15 {
                 tmpText.TextFormat.FormatFlags = System.Drawing.StringFormatFlags.NoWrap;
                 tmpText.Inverted = true;
                 this.Add(tmpText);
+                positions[i] = tmpText;
             }
 
             // One-pixel-high strip at y=8, just under the header, filling the gap between the
@@ -124,6 +125,7 @@ namespace Live_for_G15 {
 
             // Position numbers are 1-based, as the window arithmetic above assumes.
             column[0] = localPos + "";
+            positions[0].Text = column[0];
 
             for (int i=0; i<4; i++) {
                 Driver driver = bean.Mode.getDriverAtPosition(i + startPos);
@@ -137,6 +139,7 @@ namespace Live_for_G15 {
                     // Example: position 5 becomes "05".
                     column[i+1] = (i+startPos).ToString("00");
                 }
+                positions[i+1].Text = column[i+1];
                 if (i + startPos == localPos) {
                     renderQualiTimes(driver, local, lines[i]);
                 }
@@ -144,44 +147,6 @@ namespace Live_for_G15 {
                     renderQualiTimes(driver, local, lines[i]);
                 }
             }
-        }
-
-        private String formatGapTime(TimeSpan timeSpan) {
-            String gapTime = "+--.--";
-            String signLess = "+";
-
-            // The sign is split off and the value negated so the format below works on a
-            // non-negative span.
-            if (timeSpan.Ticks < 0) {
-                signLess = "-";
-                timeSpan = timeSpan.Negate();
-            }
-
-            // Hours are not counted, and the total is capped at 99 so it fits the two-digit field.
-            // Example: a 2:05.30 gap shows as "+99.30".
-            int seconds = timeSpan.Minutes*60 + timeSpan.Seconds;
-
-            if (seconds > 99)
-                seconds = 99;
-            // Example: 1.234 s shows as "+01.23". Milliseconds are cut to hundredths, not rounded.
-            gapTime = string.Format("{0:x}{1:00}.{2:00}", signLess, seconds, timeSpan.Milliseconds/10);
-
-            return gapTime;
-        }
-
-        private String formatLapTime(TimeSpan timeSpan) {
-            String result = "-:--.--";
-
-            // Zero means no lap has been set yet, so the dash placeholder is kept.
-            if (timeSpan.Ticks > 0) {
-                int minutes = timeSpan.Minutes;
-                // Only one digit fits for minutes; hours are not shown at all.
-                if (minutes > 9) minutes = 9;
-
-                result = string.Format("{0:0}:{1:00}.{2:00}", minutes, timeSpan.Seconds, timeSpan.Milliseconds/10);
-            }
-
-            return result;
         }
 
         private void renderQualiTimes(Driver player, Driver local, LcdText text) {

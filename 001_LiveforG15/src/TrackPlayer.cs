@@ -1,14 +1,14 @@
 using System;
 using System.Text.RegularExpressions;
-using LiveForSpeed.InSim;
-using LiveForSpeed.InSim.Events;
+using FullMotion.LiveForSpeed.InSim;
+using FullMotion.LiveForSpeed.InSim.Events;
 namespace Live_for_G15
 {
     /// <summary>
     /// Race standing for one driver, keyed by text strings such as "lap3node40"; sorting a list of
     /// these puts the driver furthest ahead first.
     /// </summary>
-    public class TrackPlayer : IComparable<TrackPlayer>
+    public class TrackPlayer : Driver
     {
         internal TrackPlayer(RaceTrackPlayer rtp)
         {
@@ -17,7 +17,6 @@ namespace Live_for_G15
             times = new System.Collections.Hashtable();
         }
 
-        public RaceTrackPlayer info;
         private int myLap;
         private int myNode;
         private System.Collections.Hashtable nodeTimes;
@@ -36,7 +35,7 @@ namespace Live_for_G15
             // Strips each caret and the character after it, so "^1Bob" becomes "Bob".
             get { return Regex.Replace(info.Playername, @"\^.", ""); }
         }
-        public void setNode(int lap, int node)
+        public override void setNode(int lap, int node, int position)
         {
             myLap = lap;
             myNode = node;
@@ -46,11 +45,11 @@ namespace Live_for_G15
                 nodeTimes[String.Format("lap{0:0}node{1:0}", lap, node)] = DateTime.Now;
             }
         }
-        public bool hasNodeTime(int lap, int node)
+        public override bool hasNodeTime(int lap, int node)
         {
             return nodeTimes.ContainsKey(String.Format("lap{0:0}node{1:0}", lap, node));
         }
-        public DateTime getNodeTime(int lap, int node)
+        public override DateTime getNodeTime(int lap, int node)
         {
             if (hasNodeTime(lap, node))
                 return (DateTime)nodeTimes[String.Format("lap{0:0}node{1:0}", lap, node)];
@@ -58,25 +57,28 @@ namespace Live_for_G15
                 return new DateTime(0);
 
         }
-        public int CompareTo(TrackPlayer other)
+        public override int CompareTo(Driver driver)
         {
+            TrackPlayer other = (TrackPlayer)driver;
             if (lap == other.lap)
                 return node.CompareTo(other.node) * -1;
             return lap.CompareTo(other.lap) * -1;
         }
 
-        public void addLap(RaceTrackLapTime e)
+        public override void addLap(RaceTrackPlayerLap e)
         {
+            base.addLap(e);
             // Uses the lap last given to setNode, so setNode must run before this for the right
             // lap.
             times[String.Format("lap{0:0}", myLap)] = e.LapTime;
             Console.WriteLine("Added time for player "+Playername+" "+String.Format("lap{0:0}", myLap)+" : "+e.LapTime);
         }
 
-        public void addSplit(RaceTrackSplitTime s)
+        public override void addSplit(RaceTrackPlayerSplitTime s)
         {
-            times[String.Format("lap{0:0}split{1:0}", myLap,s.Split)] = s.LapTime;
-            Console.WriteLine("Added time for player " + Playername + " " + String.Format("lap{0:0}split{1:0}", myLap,s.Split) + " : " + s.LapTime);
+            base.addSplit(s);
+            times[String.Format("lap{0:0}split{1:0}", myLap,s.Split)] = s.TotalTime;
+            Console.WriteLine("Added time for player " + Playername + " " + String.Format("lap{0:0}split{1:0}", myLap,s.Split) + " : " + s.TotalTime);
         }
     }
 }
