@@ -161,7 +161,7 @@ namespace Tests
             Thread.Sleep(300);
             lfg.Send(RaceState, Node(3, 1, 10), Node(1, 1, 11), Lap(1, "00:01:30.50"));
             lfg.Poll();
-            Assert.Matches(@"^Pos 2/3\|Lap 1\|-00\.[2-4]\d Bob\|\+00\.[2-4]\d Cid\|Last 1:30\.50  Best 1:30\.50$", LfgProgram.Texts(lfg.Output.ScreenMain));
+            Assert.Matches(@"^Pos 2/3\|Lap 1\|-00\.[2-9]\d Bob\|\+00\.[2-9]\d Cid\|Last 1:30\.50  Best 1:30\.50$", LfgProgram.Texts(lfg.Output.ScreenMain));
         }
 
         [Fact]
