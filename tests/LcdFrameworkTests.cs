@@ -58,6 +58,9 @@ namespace Tests
             LcdManager screen = new LcdManager();
             screen.Add(Text("WW", new Point(0, 0), false));
             screen.Add(Text("WW", new Point(50, 0), true));
+            LcdText plain = Text("WW", new Point(0, 20), true);
+            plain.Inverted = false;
+            screen.Add(plain);
             screen.Add(BitmapControl(new Point(100, 0), new Size(10, 10)));
             LcdIcon icon = new LcdIcon();
             icon.Icon = SystemIcons.Information;
@@ -71,10 +74,12 @@ namespace Tests
             Assert.InRange(frame.Lit(new Rectangle(0, 0, 40, 14)), 10, 40 * 14 / 2);
             // inverted text on an opaque control: a lit field with the letters left dark
             Assert.InRange(frame.Lit(new Rectangle(50, 0, 40, 14)), 40 * 14 / 2, 40 * 14 - 10);
+            // plain text on an opaque control: dark letters on a dark field
+            Assert.InRange(frame.Lit(new Rectangle(0, 20, 40, 14)), 10, 40 * 14 / 2);
             Assert.Equal(100, frame.Lit(new Rectangle(100, 0, 10, 10)));
             Assert.True(frame.Lit(new Rectangle(120, 0, 32, 32)) > 50);
             Assert.Equal(frame.Lit(), frame.Lit(new Rectangle(0, 0, 40, 14)) + frame.Lit(new Rectangle(50, 0, 40, 14))
-                + 100 + frame.Lit(new Rectangle(120, 0, 32, 32)));
+                + frame.Lit(new Rectangle(0, 20, 40, 14)) + 100 + frame.Lit(new Rectangle(120, 0, 32, 32)));
         }
 
         [Fact]
@@ -142,6 +147,12 @@ namespace Tests
         [Fact]
         public void FramesAtIdlePriorityAreNotShown()
         {
+            LcdOutput empty = new LcdOutput();
+            empty.Initialise();
+            Frame.Delete();
+            Assert.True(empty.Draw());
+            Assert.False(File.Exists(Frame.File));
+
             LcdManager screen = new LcdManager();
             screen.Add(BitmapControl(new Point(0, 0), new Size(10, 10)));
             LcdOutput output = Show(screen);
@@ -155,6 +166,27 @@ namespace Tests
             output.Priority = LcdPriority.SYNC_Alert;
             output.Draw();
             Assert.True(File.Exists(Frame.File));
+        }
+
+        [Fact]
+        public void DeviceIsOpenedAgainAfterAShutdown()
+        {
+            LcdManager screen = new LcdManager();
+            screen.Add(BitmapControl(new Point(0, 0), new Size(10, 10)));
+            Assert.False(new LcdOutput().IsOpened);
+            LcdOutput output = Show(screen);
+
+            output.Shutdown();
+            Assert.False(output.IsOpened);
+            output.Initialise();
+            output.Update(DateTime.Now);
+            Assert.True(output.IsOpened);
+
+            output.Shutdown();
+            output.Initialise();
+            Frame.Delete();
+            output.Draw();
+            Assert.Equal(100, new Frame().Lit());
         }
 
         [Fact]

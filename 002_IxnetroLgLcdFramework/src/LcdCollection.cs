@@ -108,11 +108,14 @@ namespace Ixnetro.LgLcdFramework
                     // Each child is clipped to its Origin and Size. A child left at the default
                     // 0x0 size draws nothing.
                     Rectangle clipRect = new Rectangle(lcdControl.Origin, lcdControl.Size);
-                    renderer.SetClip(new Region(clipRect));
-                    lcdControl.OnDraw(renderer);
-                    // The clip is reset after each child so the next child's offset starts from
-                    // the screen origin.
-                    renderer.ResetClip();
+                    using (Region clipRegion = new Region(clipRect))
+                    {
+                        renderer.SetClip(clipRegion);
+                        lcdControl.OnDraw(renderer);
+                        // The clip is reset after each child so the next child's offset starts
+                        // from the screen origin.
+                        renderer.ResetClip();
+                    }
                 }
             }
         }

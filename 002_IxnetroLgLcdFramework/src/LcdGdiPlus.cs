@@ -299,8 +299,8 @@ namespace Ixnetro.LgLcdFramework
         public void DrawLine(int X1, int Y1, int X2, int Y2, LcdPixelColor color)
         {
             // A new pen is made on each call.
-            Pen pen = new Pen(TranslateColor(color));
-            lcdGraphics.DrawLine(pen, X1, Y1, X2, Y2);
+            using (Pen pen = new Pen(TranslateColor(color)))
+                lcdGraphics.DrawLine(pen, X1, Y1, X2, Y2);
         }
 
         /// <summary>
@@ -377,8 +377,8 @@ namespace Ixnetro.LgLcdFramework
         public void DrawFilledRectangle(Rectangle rectangle, LcdPixelColor color)
         {
             // A new brush is made on each call.
-            SolidBrush brush = new SolidBrush(TranslateColor(color));
-            lcdGraphics.FillRectangle(brush, rectangle);
+            using (SolidBrush brush = new SolidBrush(TranslateColor(color)))
+                lcdGraphics.FillRectangle(brush, rectangle);
         }
 
         /// <summary>
@@ -458,10 +458,10 @@ namespace Ixnetro.LgLcdFramework
         /// <param name="color">The color of the text.</param>
         public void DrawText(string text, int X, int Y, Font font, LcdPixelColor color)
         {
-            SolidBrush brush = new SolidBrush(TranslateColor(color));
             // Text is drawn with the Graphics transform, so X and Y are relative to the current
             // clip origin.
-            lcdGraphics.DrawString(text, font, brush, X, Y);
+            using (SolidBrush brush = new SolidBrush(TranslateColor(color)))
+                lcdGraphics.DrawString(text, font, brush, X, Y);
         }
 
         /// <summary>
@@ -486,8 +486,8 @@ namespace Ixnetro.LgLcdFramework
         /// <param name="color">The color of the text.</param>
         public void DrawText(string text, Rectangle rect, Font font, StringFormat format, LcdPixelColor color)
         {
-            SolidBrush brush = new SolidBrush(TranslateColor(color));
-            lcdGraphics.DrawString(text, font, brush, rect, format);
+            using (SolidBrush brush = new SolidBrush(TranslateColor(color)))
+                lcdGraphics.DrawString(text, font, brush, rect, format);
         }
 
         /// <summary>

@@ -135,8 +135,7 @@ namespace Ixnetro.LgLcdFramework
         /// </summary>
         public bool IsOpened
         {
-            // lcdOpenContext starts as a default struct, so this depends on how the device field
-            // compares with LGLCD_INVALID_DEVICE before the first open.
+            // The constructor marks the device invalid, so this is false until the first open.
             get { return !(lcdOpenContext.device == LgLcd.LGLCD_INVALID_DEVICE); }
         }
 
@@ -168,6 +167,7 @@ namespace Ixnetro.LgLcdFramework
             isAutostartable = false;
 
             lcdConnectionContext.connection = LgLcd.LGLCD_INVALID_CONNECTION;
+            lcdOpenContext.device = LgLcd.LGLCD_INVALID_DEVICE;
             // The delegates are held in fields of this object, which keeps them alive while the
             // native library may still call them.
             lcdConnectionContext.onConfigure.configCallback = new LgLcd.lgLcdOnConfigureCB(this.OnConfigure);
@@ -213,6 +213,7 @@ namespace Ixnetro.LgLcdFramework
         public void Shutdown()
         {
             this.CloseAndDisconnect();
+            LgLcd.lgLcdDeInit();
         }
 
         /// <summary>
@@ -259,13 +260,11 @@ namespace Ixnetro.LgLcdFramework
                 lcdPriority = LgLcd.LGLCD_ASYNC_UPDATE(LgLcd.LGLCD_PRIORITY_IDLE_NO_SHOW);
             }
 
-            if (lcdOpenContext.device != LgLcd.LGLCD_INVALID_DEVICE)
+            if (lcdOpenContext.device == LgLcd.LGLCD_INVALID_DEVICE)
             {
                 this.EnumerateDevices();
             }
 
-            // This calls activeScreen.GetLcdScreen; if activeScreen is null it throws a
-            // NullReferenceException.
             LgLcd.lgLcdBitmap160x43x1 lcdScreen = this.GetLcdScreen();
             // Any nonzero result closes and disconnects the device, then throws.
             int result = LgLcd.lgLcdUpdateBitmap(lcdOpenContext.device, ref lcdScreen, lcdPriority);
@@ -305,7 +304,7 @@ namespace Ixnetro.LgLcdFramework
                 }
             }
 
-            if (lcdOpenContext.device != LgLcd.LGLCD_INVALID_DEVICE)
+            if (lcdOpenContext.device == LgLcd.LGLCD_INVALID_DEVICE)
             {
                 this.EnumerateDevices();
             }
@@ -341,6 +340,14 @@ namespace Ixnetro.LgLcdFramework
 
         protected LgLcd.lgLcdBitmap160x43x1 GetLcdScreen()
         {
+            // With no active screen the frame is blank.
+            if (activeScreen == null)
+            {
+                LgLcd.lgLcdBitmap160x43x1 blank = new LgLcd.lgLcdBitmap160x43x1();
+                blank.hdr.Format = LgLcd.LGLCD_BMP_FORMAT_160x43x1;
+                blank.pixels = new byte[LgLcd.LGLCD_BMP_WIDTH * LgLcd.LGLCD_BMP_HEIGHT];
+                return blank;
+            }
             return (LgLcd.lgLcdBitmap160x43x1)activeScreen.GetLcdScreen();
         }
 

@@ -80,8 +80,8 @@ namespace Ixnetro.LgLcdFramework
                 {
                     // FillScreen clears the whole Graphics surface, not only this control's
                     // rectangle. Controls drawn before this one are wiped unless the clip limits
-                    // the clear.
-                    renderer.FillScreen(LcdPixelColor.Black);
+                    // the clear. Black under inverted text, off under normal text.
+                    renderer.FillScreen(Inverted ? LcdPixelColor.Black : LcdPixelColor.Off);
                 }
 
                 // Inverted text is drawn in the off colour, which is meant to sit on the black

@@ -26,6 +26,7 @@ namespace NineBit.LgLcd_Net
         public const uint LGLCDBUTTON_BUTTON3 = 8;
 
         private const uint SYNC_FLAG = 0x80000000;
+        private const int ERROR_INVALID_PARAMETER = 87;
 
         public delegate int lgLcdOnConfigureCB(int connection, IntPtr pContext);
         public delegate int lgLcdOnSoftButtonsCB(int device, int dwButtons, IntPtr pContext);
@@ -93,6 +94,11 @@ namespace NineBit.LgLcd_Net
             return 0;
         }
 
+        public static int lgLcdDeInit()
+        {
+            return 0;
+        }
+
         public static int lgLcdConnect(ref lgLcdConnectContext ctx)
         {
             ctx.connection = Interlocked.Increment(ref lastHandle);
@@ -147,10 +153,18 @@ namespace NineBit.LgLcd_Net
         }
 
         /// <summary>
-        /// Writes the frame as a plain PBM (1 = lit), unless it was sent at idle priority.
+        /// Writes the frame as a plain PBM (1 = lit), unless it was sent at idle priority. A device
+        /// that is not open is refused.
         /// </summary>
         public static int lgLcdUpdateBitmap(int device, ref lgLcdBitmap160x43x1 bitmap, uint priority)
         {
+            lock (sync)
+            {
+                if (device <= 0 || openContext.device != device)
+                {
+                    return ERROR_INVALID_PARAMETER;
+                }
+            }
             if ((priority & ~SYNC_FLAG) == LGLCD_PRIORITY_IDLE_NO_SHOW)
             {
                 return 0;
