@@ -327,6 +327,32 @@ namespace Tests
             Assert.Null(quali.getDriverAtPosition(4));
         }
 
+        private static RaceTrackPlayerSplitTime SplitAt(int split, int seconds)
+        {
+            return new RaceTrackPlayerSplitTime { PlayerId = 1, Split = split, TotalTime = TimeSpan.FromSeconds(seconds) };
+        }
+
+        [Fact]
+        public void QualiDriverKeepsTheSplitsOfItsBestFinishedLap()
+        {
+            Quali quali = new Quali();
+            quali.addPlayer(Joined(1));
+            QualiDriver driver = (QualiDriver)quali.getDriverAtPosition(1);
+            quali.addSplit(SplitAt(1, 30));
+            quali.addSplit(SplitAt(2, 60));
+            quali.addLap(new RaceTrackPlayerLap { PlayerId = 1, LapTime = TimeSpan.FromSeconds(90) });
+            quali.addSplit(SplitAt(1, 31));
+            Assert.Equal(TimeSpan.FromSeconds(90), driver.Lap);
+
+            // that lap is abandoned after split 2
+            quali.addSplit(SplitAt(2, 62));
+            quali.addSplit(SplitAt(1, 29));
+
+            Assert.Equal(TimeSpan.FromSeconds(90), driver.Lap);
+            Assert.Equal(TimeSpan.FromSeconds(30), driver.Split1);
+            Assert.Equal(TimeSpan.FromSeconds(60), driver.Split2);
+        }
+
         [Fact]
         public void RaceOrdersByLapThenNode()
         {

@@ -123,11 +123,8 @@ namespace Live_for_G15
         {
             if (fuelconsumption > 0)
             {
-                // Only ever sets the alert here; the race branch below can clear it again.
-                if (this.getLapsLeft() < 2)
-                {
-                    fuelalert = true;
-                }
+                // On while fuel for fewer than two laps is left; the race branch below can clear it.
+                fuelalert = this.getLapsLeft() < 2;
 
                 //calculate refuel amount
                 if (mode is Race)

@@ -367,14 +367,12 @@ namespace Live_for_G15
         /// <param name="name">String With ^0...^9,^L,^G,^C,^J,^E,^T,^B ^^ Encoded Characters</param>
         /// <returns>String with color and special character codes removed</returns>
         public static String stripLFScodes(String name){
-            // Group 2 captures only the second caret of a "^^" pair, so "^^" becomes "^" and a
-            // colour or control code such as "^3" or "^L" becomes empty. Example: "^1Joe^^2" gives
-            // "Joe^2".
-            string decodedString = Regex.Replace(name, @"((\^)\^)|(\^[0-9LGCJETB])", "$2");
+            // A "^^" pair is kept aside as "\0" (names hold no NUL) and a colour or control code
+            // such as "^3" or "^L" becomes empty. Example: "^1Joe^^2" gives "Joe^2".
+            string decodedString = Regex.Replace(name, @"((\^)\^)|(\^[0-9LGCJETB])", m => m.Groups[2].Success ? "\0" : "");
 
-            // These escape replacements run after the regex, so an escaped caret followed by a
-            // letter, as in "^^v", has already become "^v" and turns into "|". Reordering the
-            // steps changes that result.
+            // The escape letters follow a single caret; "^^v" stays "^v", as the pair becomes "^"
+            // only after them.
             decodedString = decodedString.Replace("^v", "|");
             decodedString = decodedString.Replace("^a", "*");
             decodedString = decodedString.Replace("^c", ":");
@@ -384,6 +382,7 @@ namespace Live_for_G15
             decodedString = decodedString.Replace("^t", "\"");
             decodedString = decodedString.Replace("^l", "<");
             decodedString = decodedString.Replace("^r", ">");
+            decodedString = decodedString.Replace("\0", "^");
 
             return decodedString;
         }//stripLFScodes

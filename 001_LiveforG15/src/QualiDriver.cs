@@ -107,8 +107,8 @@ namespace Live_for_G15
             base.addSplit(s);
             switch (s.Split) {
                 case 1:
-                    // take over the old informations and...
-                    if (this.CLap < this.Lap || this.Lap.Equals(new TimeSpan(0))) {
+                    // take over the old informations of a finished lap and...
+                    if (this.CLap.Ticks != 0 && (this.CLap < this.Lap || this.Lap.Equals(new TimeSpan(0)))) {
                         this.Split1 = new TimeSpan(this.CSplit1.Ticks);
                         this.Split2 = new TimeSpan(this.CSplit2.Ticks);
                         this.Split3 = new TimeSpan(this.CSplit3.Ticks);

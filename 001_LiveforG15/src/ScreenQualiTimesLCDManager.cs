@@ -129,9 +129,13 @@ namespace Live_for_G15 {
 
             for (int i=0; i<4; i++) {
                 Driver driver = bean.Mode.getDriverAtPosition(i + startPos);
-                // Stops at the first empty position, so rows after it keep whatever text they last
-                // showed.
-                if (driver == null) return;
+                // An empty position shows the placeholder row.
+                if (driver == null) {
+                    column[i+1] = "XX";
+                    positions[i+1].Text = column[i+1];
+                    lines[i].Text = "-:--.-- x--.-- -------------";
+                    continue;
+                }
                 if (localPos == i + startPos) {
                     column[i+1] = ">>";
                 }
