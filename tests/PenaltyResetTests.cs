@@ -145,6 +145,10 @@ namespace Tests
             Assert.Equal(Mst("/p_sg ^1Ann"), sim.Read());
             Assert.Equal(Mtc("^1Ann:^1 Long Stop-go penalty for resetting car.", 1), sim.Read());
             Assert.Equal(Mtc("^1Ann:^1 Long Stop-go penalty for resetting car.", 2), sim.Read());
+            // the server reports the stop-go it was told to give
+            sim.Send(Penalty(1, "StopGo", "Admin"));
+            Assert.Equal(Mtc("Penalties to complete:", 1), sim.Read());
+            Assert.Equal(Mtc("Long (15s): 1", 1), sim.Read());
             Assert.Equal(Mtc("Penalties to complete:", 1) + "\n" + Mtc("Long (15s): 1", 1) + "\n", StatusOnLap(1));
 
             Stop();
@@ -199,7 +203,7 @@ namespace Tests
             sim.ReadUntil(DeleteButton(2, 1));
             Assert.Equal(Mst("/p_dt ^4Bob"), sim.Read());
 
-            sim.Send(Penalty(2, "DriveThroughValid", "Admin"), Penalty(2, "None", "Admin"));
+            sim.Send(Penalty(2, "DriveThrough", "Admin"), Penalty(2, "DriveThroughValid", "Admin"), Penalty(2, "None", "Admin"));
             Assert.Equal(Mtc("You don't have any more penalties to complete.", 2), sim.Read());
         }
 
@@ -245,8 +249,11 @@ namespace Tests
         public void JoinsLeavesRenamesAndTakeoversFollowTheDrivers()
         {
             Start();
-            sim.Send("RaceTrackPlayerRename {\"ConnectionID\":2,\"PlayerName\":\"^4Bobby\"}", Reset(2));
-            Assert.Equal(Mst("/p_sg ^4Bobby"), sim.Read());
+            sim.Send("RaceTrackPlayerRename {\"ConnectionID\":2,\"PlayerName\":\"^4{Bob}\"}", Reset(2));
+            Assert.Equal(Mst("/p_sg ^4{Bob}"), sim.Read());
+            Assert.Equal(Mtc("^4{Bob}:^1 Long Stop-go penalty for resetting car.", 1), sim.Read());
+            Assert.Equal(Mtc("^4{Bob}:^1 Long Stop-go penalty for resetting car.", 2), sim.Read());
+            Assert.Equal(Mtc("Penalties to complete:", 2) + "\n" + Mtc("Long (15s): 1", 2) + "\n", StatusOnLap(2));
 
             sim.Send("RaceTrackConnection {\"ConnectionId\":3,\"Playername\":\"^3Cid\"}",
                 "RaceTrackCarTakeover {\"PlayerId\":2,\"OldConnectionId\":2,\"NewConnectionId\":3}");
@@ -261,8 +268,8 @@ namespace Tests
             string log = File.ReadAllText(logFile);
             Assert.Contains("Connection joined: Ann", log);
             Assert.Contains("Player joined: Bob", log);
-            Assert.Contains("Connection renamed: Bob -> Bobby", log);
-            Assert.Contains("Car takeover: Bobby -> Cid", log);
+            Assert.Contains("Connection renamed: Bob -> {Bob}", log);
+            Assert.Contains("Car takeover: {Bob} -> Cid", log);
             Assert.Contains("Player left: Ann", log);
             Assert.Contains("Connection left: Ann", log);
         }

@@ -94,11 +94,8 @@ namespace PenaltyReset
 		public static ConfigurationOptions Deserialize(string file)
 		{
 			XmlSerializer serializer = new XmlSerializer(typeof(ConfigurationOptions));
-			StreamReader sr = File.OpenText(file);
-			ConfigurationOptions c = ((ConfigurationOptions)(serializer.Deserialize(sr)));
-			sr.Close();
-
-			return c;
+			using (StreamReader sr = File.OpenText(file))
+				return ((ConfigurationOptions)(serializer.Deserialize(sr)));
 		}
 	}
 }

@@ -186,21 +186,22 @@ namespace PenaltyReset
 
 		void handler_RaceTrackPlayerPenalty(InSimHandler sender, RaceTrackPlayerPenalty e)
 		{
-			if (e.NewPenalty == Penalty.DriveThrough)
+			// An admin drive-through is the one this tool re-issues, already counted.
+			if (e.NewPenalty == Penalty.DriveThrough && e.Reason != PenaltyReason.Admin)
 			{
 				playerDTPenaltyCounts[e.PlayerId]++;
 				SendPenaltyStatusMessage(e.PlayerId);
 			}
 
-			if (e.NewPenalty == Penalty.DriveThroughValid)
+			if (e.NewPenalty == Penalty.DriveThroughValid && playerDTPenaltyCounts[e.PlayerId] > 0)
 			{
 				playerDTPenaltyCounts[e.PlayerId]--;
 				SendPenaltyStatusMessage(e.PlayerId);
 			}
 
-			// Admin-validated stop-go (such as one issued by this tool) only reports status; long
-			// penalties are counted at the reset.
-			if (e.NewPenalty == Penalty.StopGoValid && e.Reason == PenaltyReason.Admin)
+			// An admin stop-go, new or validated (such as one issued by this tool), only reports
+			// status; long penalties are counted at the reset, owed ones before they are re-issued.
+			if ((e.NewPenalty == Penalty.StopGo || e.NewPenalty == Penalty.StopGoValid) && e.Reason == PenaltyReason.Admin)
 			{
 				SendPenaltyStatusMessage(e.PlayerId);
 			}
@@ -314,7 +315,7 @@ namespace PenaltyReset
 
 		void SendInfoMessage(string subject, string message)
 		{
-			LogMessage("  ==> ALL: \"" + subject + ": " + message + "\"");
+			LogMessage("  ==> ALL: \"{0}: {1}\"", subject, message);
 
 			// Sent to every player unlogged; one log line above covers the broadcast.
 			foreach (KeyValuePair<byte, string> kvp in players)
@@ -329,7 +330,7 @@ namespace PenaltyReset
 		void SendMessageToPlayer(string message, byte playerID, bool logMessage)
 		{
 			if (logMessage)
-				LogMessage("  ==> " + players[playerID] + ": \"" + message + "\"");
+				LogMessage("  ==> {0}: \"{1}\"", players[playerID], message);
 
 			handler.SendMessageToPlayer(cfg.messageOptions.MessageColour + message, playerID);
 		}
