@@ -74,7 +74,7 @@ namespace Tests
             Assert.InRange(frame.Lit(new Rectangle(0, 0, 40, 14)), 10, 40 * 14 / 2);
             // inverted text on an opaque control: a lit field with the letters left dark
             Assert.InRange(frame.Lit(new Rectangle(50, 0, 40, 14)), 40 * 14 / 2, 40 * 14 - 10);
-            // plain text on an opaque control: dark letters on a dark field
+            // plain text on an opaque control: lit letters on a dark field
             Assert.InRange(frame.Lit(new Rectangle(0, 20, 40, 14)), 10, 40 * 14 / 2);
             Assert.Equal(100, frame.Lit(new Rectangle(100, 0, 10, 10)));
             Assert.True(frame.Lit(new Rectangle(120, 0, 32, 32)) > 50);

@@ -13,6 +13,10 @@ namespace Live_for_G15 {
         private static readonly ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         private LcdText[] lines = new LcdText[4];
         /// <summary>
+        /// A row with no driver: lap, gap and name, separated by single spaces.
+        /// </summary>
+        private const String emptyLine = "-:--.-- x--.-- -------------";
+        /// <summary>
         /// Labels for the left-hand column of position labels: a blank header cell, then one
         /// two-character label per row.
         /// </summary>
@@ -89,9 +93,7 @@ namespace Live_for_G15 {
                 lines[i].Origin = new Point(14, (i+1)*9);
                 lines[i].Transparent = true;
                 lines[i].Size = new Size(200, 50);
-                // Placeholder in the same layout as a rendered row: lap, gap and name, separated
-                // by single spaces.
-                lines[i].Text = "-:--.-- x--.-- -------------";
+                lines[i].Text = emptyLine;
                 lines[i].Font = new System.Drawing.Font("6px2bus", 6);
                 lines[i].TextFormat.FormatFlags = System.Drawing.StringFormatFlags.NoWrap;
                 this.Add(lines[i]);
@@ -133,7 +135,7 @@ namespace Live_for_G15 {
                 if (driver == null) {
                     column[i+1] = "XX";
                     positions[i+1].Text = column[i+1];
-                    lines[i].Text = "-:--.-- x--.-- -------------";
+                    lines[i].Text = emptyLine;
                     continue;
                 }
                 if (localPos == i + startPos) {
