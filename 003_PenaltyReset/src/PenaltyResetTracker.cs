@@ -29,7 +29,7 @@ namespace PenaltyReset
 
 			handler.RaceTrackPlayer += new RaceTrackPlayerHandler(handler_RaceTrackPlayer);
 			handler.RaceTrackPlayerLeave += new RaceTrackPlayerLeaveHandler(handler_RaceTrackPlayerLeave);
-			handler.RaceTrackCarReset += new RaceTrackCarResetHandler(hander_RaceTrackCarReset);
+			handler.RaceTrackCarReset += new RaceTrackCarResetHandler(handler_RaceTrackCarReset);
 			handler.RaceTrackPlayerPenalty += new RaceTrackPlayerPenaltyHandler(handler_RaceTrackPlayerPenalty);
 			handler.RaceTrackPlayerPitlane += new RaceTrackPlayerPitlaneHandler(handler_RaceTrackPlayerPitlane);
 			handler.RaceTrackPlayerPitStopFinish += new RaceTrackPlayerPitStopFinishHandler(handler_RaceTrackPlayerPitStopFinish);
@@ -133,7 +133,7 @@ namespace PenaltyReset
 				SendPenaltyStatusMessage(e.PlayerId);
 		}
 
-		void hander_RaceTrackCarReset(InSimHandler sender, RaceTrackCarReset e)
+		void handler_RaceTrackCarReset(InSimHandler sender, RaceTrackCarReset e)
 		{
 			LogMessage("Player reset: {0}", players[e.PlayerId]);
 			// The server's own stop-go is normal length; the longer duration is enforced by
