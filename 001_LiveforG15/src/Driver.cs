@@ -62,9 +62,9 @@ namespace Live_for_G15
             if (lastSetSplit >= 0) {
                 // Final sector time. Example: lap 1:30.00 with split 3 at 1:05.00 gives a final
                 // sector of 25.00.
-                TimeSpan calc = currentLap[3].Subtract(currentLap[lastSetSplit]);
-                if (bestPossibleLap[lastSetSplit + 1].Ticks == 0 || calc < bestPossibleLap[lastSetSplit + 1])
-                    bestPossibleLap[lastSetSplit + 1] = calc;
+                TimeSpan lastSector = currentLap[3].Subtract(currentLap[lastSetSplit]);
+                if (bestPossibleLap[lastSetSplit + 1].Ticks == 0 || lastSector < bestPossibleLap[lastSetSplit + 1])
+                    bestPossibleLap[lastSetSplit + 1] = lastSector;
             }
 
             // Uses a fresh array rather than clearing in place, because lastLap and bestLap were
@@ -89,16 +89,16 @@ namespace Live_for_G15
 
                     // Sector 2 time is split 2 minus split 1; it is only correct if split 1 was
                     // recorded on this lap.
-                    TimeSpan calc3 = currentLap[1].Subtract(currentLap[0]);
-                    if (bestPossibleLap[1].Ticks == 0 || calc3 < bestPossibleLap[1])
-                        bestPossibleLap[1] = calc3;
+                    TimeSpan sector2 = currentLap[1].Subtract(currentLap[0]);
+                    if (bestPossibleLap[1].Ticks == 0 || sector2 < bestPossibleLap[1])
+                        bestPossibleLap[1] = sector2;
                     break;
                 case 3:
                     currentLap[2] = s.TotalTime;
 
-                    TimeSpan calc = currentLap[2].Subtract(currentLap[1]);
-                    if (bestPossibleLap[2].Ticks == 0 || calc < bestPossibleLap[2])
-                        bestPossibleLap[2] = calc;
+                    TimeSpan sector3 = currentLap[2].Subtract(currentLap[1]);
+                    if (bestPossibleLap[2].Ticks == 0 || sector3 < bestPossibleLap[2])
+                        bestPossibleLap[2] = sector3;
                     break;
             }
         }

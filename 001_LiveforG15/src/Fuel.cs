@@ -86,7 +86,7 @@ namespace Live_for_G15
             // Lap fuel totals divided by the count of completed laps; with no completed lap yet,
             // lapsdone is 0 and the float division gives infinity or NaN, so callers check
             // fuelconsumption > 0 first.
-            return totalfuelconsumption / (float)lapsdone;
+            return totalfuelconsumption / lapsdone;
         }
 
         public int getLapsLeft()
@@ -150,13 +150,11 @@ namespace Live_for_G15
                     }
                     else if (state.RaceLaps.Type.Equals(FullMotion.LiveForSpeed.InSim.LapInfoType.Time))
                     {
-                        // The value is passed as the hours argument of TimeSpan below, so a value
-                        // of 1 is one hour of race time.
-                        int raceMinutes = state.RaceLaps.Value;
+                        int raceHours = state.RaceLaps.Value;
 
                         TimeSpan lapsDuration = DateTime.Now - elapsedTime;
                         long lapsTicks = lapsDuration.Ticks;
-                        long raceTicks = new TimeSpan(raceMinutes, 0, 0).Ticks;
+                        long raceTicks = new TimeSpan(raceHours, 0, 0).Ticks;
 
                         long remainingRaceTicks = raceTicks - lapsTicks;
                         // Projects laps from the pace so far, plus one for the lap in progress;

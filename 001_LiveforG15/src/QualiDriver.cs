@@ -80,10 +80,10 @@ namespace Live_for_G15
             if (info.PlayerId.Equals(other.info.PlayerId))
                 return 0;
 
-            QualiDriver oqd = (QualiDriver) other;
+            QualiDriver otherQualiDriver = (QualiDriver) other;
 
             // If both have no times at all,...
-            if (this.BestLap[3].Ticks == 0 && oqd.BestLap[3].Ticks == 0)
+            if (this.BestLap[3].Ticks == 0 && otherQualiDriver.BestLap[3].Ticks == 0)
                 return 0;
             // ...if "this" haven's finished an official lap and "other"...
             if (this.BestLap[3].Ticks == 0)
@@ -93,7 +93,7 @@ namespace Live_for_G15
                 return -1;
 
             // ... oh, both are finished it's simple:
-            return this.BestLap[3].Ticks.CompareTo(oqd.BestLap[3].Ticks);
+            return this.BestLap[3].Ticks.CompareTo(otherQualiDriver.BestLap[3].Ticks);
         }
 
         public override void addLap(FullMotion.LiveForSpeed.InSim.Events.RaceTrackPlayerLap e) {
@@ -109,10 +109,10 @@ namespace Live_for_G15
                 case 1:
                     // take over the old informations of a finished lap and...
                     if (this.CLap.Ticks != 0 && (this.CLap < this.Lap || this.Lap.Equals(new TimeSpan(0)))) {
-                        this.Split1 = new TimeSpan(this.CSplit1.Ticks);
-                        this.Split2 = new TimeSpan(this.CSplit2.Ticks);
-                        this.Split3 = new TimeSpan(this.CSplit3.Ticks);
-                        this.Lap = new TimeSpan(this.CLap.Ticks);
+                        this.Split1 = this.CSplit1;
+                        this.Split2 = this.CSplit2;
+                        this.Split3 = this.CSplit3;
+                        this.Lap = this.CLap;
                     }
                     // ...invalidates the last informations
                     this.CSplit1 = s.TotalTime;

@@ -29,12 +29,12 @@ namespace Live_for_G15 {
 
         protected String formatGapTime(TimeSpan timeSpan) {
             String gapTime = "+--.--";
-            String signLess = "+";
+            String sign = "+";
 
             // The sign is split off and the value negated so the format below works on a
             // non-negative span.
             if (timeSpan.Ticks < 0) {
-                signLess = "-";
+                sign = "-";
                 timeSpan = timeSpan.Negate();
             }
 
@@ -45,7 +45,7 @@ namespace Live_for_G15 {
             if (seconds > 99)
                 seconds = 99;
             // Example: 1.234 s shows as "+01.23". Milliseconds are cut to hundredths, not rounded.
-            gapTime = string.Format("{0:x}{1:00}.{2:00}", signLess, seconds, timeSpan.Milliseconds/10);
+            gapTime = string.Format("{0}{1:00}.{2:00}", sign, seconds, timeSpan.Milliseconds/10);
 
             return gapTime;
         }
