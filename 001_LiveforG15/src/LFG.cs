@@ -26,7 +26,6 @@ namespace Live_for_G15
             myController.appendInitMessage("reading config\n");
             configuration = new LFGConfiguration();
             myController.appendInitMessage("setting up insim\n");
-            InSimHandler insim = new InSimHandler();
             handler = new LFGInSimHandler(configuration, bean);
             myController.appendInitMessage("insim handler initialized\n");
             myController.initializeAllScreens(bean);
@@ -133,7 +132,7 @@ namespace Live_for_G15
                         bean.Mode = new NoRace();
                     }
                 }
-                else if (handler.CurrentLFSState.RaceLaps.Type == FullMotion.LiveForSpeed.InSim.LapInfoType.None)
+                else if (handler.CurrentLFSState.RaceLaps.Type == LapInfoType.None)
                 {
                     if (!(bean.Mode is Practice))
                     {

@@ -144,12 +144,12 @@ namespace Live_for_G15
             list.AddAfter(node, node = new LinkedListNode<LcdManager>(screenLapTimes));
             hashScreenLists.Add(typeof(Race), list);
 
-		    // Practice holds only the gauge screen, so the view button always stays on it there.
 		    list = new LinkedList<LcdManager>(); 
             list.AddFirst(node = new LinkedListNode<LcdManager>(screenGauge));
             list.AddAfter(node, node = new LinkedListNode<LcdManager>(screenTimes));
             hashScreenLists.Add(typeof(Quali), list);
 
+            // Practice holds only the gauge screen, so the view button always stays on it there.
             list = new LinkedList<LcdManager>(); 
             list.AddFirst(node = new LinkedListNode<LcdManager>(screenGauge));
             hashScreenLists.Add(typeof(Practice), list);
@@ -358,7 +358,7 @@ namespace Live_for_G15
         /// </summary>
         public override string ToString()
         {
-            return "ActiveScreen=" + String.Format("{0}", ActiveScreen);
+            return "ActiveScreen=" + ActiveScreen;
         }//toString
 
         /// <summary>

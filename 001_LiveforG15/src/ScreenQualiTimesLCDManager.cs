@@ -78,7 +78,7 @@ namespace Live_for_G15 {
             // 8-high header and the first row at y=9.
             tmpText = new LcdText();
             tmpText.Initialise();
-            tmpText.Origin = new Point(0, 1*8);
+            tmpText.Origin = new Point(0, 8);
             tmpText.Transparent = false;
             tmpText.Size = new Size(14, 1);
             tmpText.Text = "";
