@@ -402,7 +402,7 @@ namespace Ixnetro.LgLcdFramework
             {
                 result = LgLcd.lgLcdConnect(ref lcdConnectionContext);
                 this.HandleErrorFromLcd(result, "LgLcd.lgLcdConnect");
-                lcdOpenContext.device = LgLcd.LGLCD_INVALID_CONNECTION;
+                lcdOpenContext.device = LgLcd.LGLCD_INVALID_DEVICE;
             }
             else
             {
@@ -492,18 +492,17 @@ namespace Ixnetro.LgLcdFramework
         {
             switch (button)
             {
-                // The cases are bit masks 1, 2, 4 and 8 for buttons one to four; any other value
-                // gives None.
-                case 1:
+                // Any other value gives None.
+                case (int)LgLcd.LGLCDBUTTON_BUTTON0:
                     return LcdButton.One;
 
-                case 2:
+                case (int)LgLcd.LGLCDBUTTON_BUTTON1:
                     return LcdButton.Two;
 
-                case 4:
+                case (int)LgLcd.LGLCDBUTTON_BUTTON2:
                     return LcdButton.Three;
 
-                case 8:
+                case (int)LgLcd.LGLCDBUTTON_BUTTON3:
                     return LcdButton.Four;
             }
 
